@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace DorneTix.Networking
+{
+    public class NetworkProjectileEmitterPoint : MonoBehaviour
+    {
+    }
+}

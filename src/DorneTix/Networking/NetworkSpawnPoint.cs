@@ -1,0 +1,6 @@
+namespace DorneTix.Networking
+{
+	using UnityEngine;
+
+	public class NetworkSpawnPoint : MonoBehaviour {}
+}

@@ -1,0 +1,9 @@
+namespace DorneTix.Networking
+{
+	using UnityEngine;
+
+	public class NetworkTransformSource : MonoBehaviour
+	{
+		public string bridgeID;
+	}
+}
