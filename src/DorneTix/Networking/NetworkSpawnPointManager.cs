@@ -18,7 +18,7 @@ namespace DorneTix.Networking
 		{
 			get
 			{
-				return NetworkHelper.GetCustomProperty( photonView, "networkSpawnPointIndex", networkSpawnPointIndex );
+				return NetworkHelper.GetCustomProperty( photonView, "networkSpawnPointIndex", networkSpawnPointIndex, networkSpawnPointIndex );
 			}
 			set
 			{

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using DorneTix.CameraTools;
-using DorneTix.Combat;
 using DorneTix.Networking;
 using UnityEngine;
 using UnityEngine.PostProcessing;

@@ -1,6 +1,5 @@
 using DorneTix.Networking;
 using DorneTix.PathFinding;
-using DorneTix.UI;
 using UnityEngine;
 using System.Collections.Generic;
 using System.Collections;
@@ -350,7 +349,7 @@ namespace EllaTo.EasterSquad
 			cameraManager.ForcePlayersFadeOut();
 
 			cameraManager.SetPlayerCameraFadeState(true);
-			if(networkManager.networkMode == NetworkManager.NetworkMode.StandAlone)
+			if(networkManager.networkMode == NetworkManager.NetworkMode.Server)
 			{
 				yield return new WaitForSeconds(2.0f);
 				cameraManager.SelectCamera(CameraManager.CameraState.BossBattle, -1);
@@ -397,7 +396,7 @@ namespace EllaTo.EasterSquad
 			cameraManager.ForcePlayersFadeOut();
 
 			cameraManager.SetPlayerCameraFadeState(true);
-			if(networkManager.networkMode == NetworkManager.NetworkMode.StandAlone)
+			if(networkManager.networkMode == NetworkManager.NetworkMode.Server)
 			{
 				yield return new WaitForSeconds(2.0f);
 				cameraManager.SelectCamera(CameraManager.CameraState.BossBattle, -1);

@@ -2,7 +2,6 @@ using FluffyUnderware.Curvy.Controllers;
 using UnityEngine;
 using System.Collections.Generic;
 using System.Collections;
-using EllaTo.SimonSquad;
 
 namespace EllaTo.EasterSquad {
 	/// <summary>

@@ -1,0 +1,304 @@
+// Stand-in for the Unity engine: plain physics. Spheres and axis-aligned boxes, trigger and collision
+// messages when colliders begin to overlap, Rigidbody motion with gravity, CharacterController
+// standing on boxes, and Raycast. Bodies pass through each other: there is no collision response.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+
+    public class Collider : Component
+    {
+        [SerializeField]
+        bool m_Enabled = true;
+        public bool isTrigger;
+        public Vector3 center;
+
+        public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
+
+        public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
+
+        internal bool Live { get { return m_Enabled && !destroyed && gameObject.activeInHierarchy; } }
+
+        internal Vector3 WorldCenter { get { return transform.TransformPoint(center); } }
+
+        internal Vector3 AbsScale
+        {
+            get
+            {
+                var s = transform.lossyScale;
+                return new Vector3(Mathf.Abs(s.x), Mathf.Abs(s.y), Mathf.Abs(s.z));
+            }
+        }
+
+        // Half extents of the box this collider counts as; a sphere answers with its radius instead.
+        internal virtual Vector3 HalfExtents { get { return Vector3.zero; } }
+
+        internal virtual float Radius { get { return -1f; } }
+    }
+
+    public class SphereCollider : Collider
+    {
+        public float radius = 0.5f;
+
+        internal override float Radius
+        {
+            get
+            {
+                var s = AbsScale;
+                return radius * Mathf.Max(s.x, Mathf.Max(s.y, s.z));
+            }
+        }
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 size = Vector3.one;
+
+        internal override Vector3 HalfExtents { get { return Vector3.Scale(size, AbsScale) * 0.5f; } }
+    }
+
+    public class CharacterController : Collider
+    {
+        public float radius = 0.5f;
+        public float height = 2f;
+
+        public bool isGrounded { get; private set; }
+
+        internal override Vector3 HalfExtents
+        {
+            get
+            {
+                var s = AbsScale;
+                return new Vector3(radius * s.x, Mathf.Max(height * 0.5f, radius) * s.y, radius * s.z);
+            }
+        }
+
+        // Moves by motion; a downward move stops on the top of a non-trigger box beneath.
+        public void Move(Vector3 motion)
+        {
+            var half = HalfExtents;
+            float bottomBefore = WorldCenter.y - half.y;
+            var target = transform.position + motion;
+            isGrounded = false;
+            if (motion.y < 0)
+            {
+                float bottomAfter = bottomBefore + motion.y;
+                var c = WorldCenter + motion;
+                float? top = null;
+                foreach (var box in Physics.Live(gameObject.world).OfType<BoxCollider>())
+                {
+                    if (box.isTrigger || box.gameObject == gameObject) continue;
+                    var bc = box.WorldCenter;
+                    var bh = box.HalfExtents;
+                    float boxTop = bc.y + bh.y;
+                    if (Mathf.Abs(c.x - bc.x) < bh.x + half.x && Mathf.Abs(c.z - bc.z) < bh.z + half.z
+                        && bottomBefore >= boxTop - 1e-3f && bottomAfter < boxTop && (top == null || boxTop > top))
+                        top = boxTop;
+                }
+                if (top != null)
+                {
+                    target.y += top.Value - bottomAfter;
+                    isGrounded = true;
+                }
+            }
+            transform.position = target;
+        }
+    }
+
+    public class Rigidbody : Component
+    {
+        public Vector3 velocity;
+        public Vector3 angularVelocity;
+        public float mass = 1f;
+        public bool isKinematic;
+        public bool useGravity = true;
+
+        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+        {
+            switch (mode)
+            {
+                case ForceMode.Force: velocity += force / mass * Time.fixedDeltaTime; break;
+                case ForceMode.Acceleration: velocity += force * Time.fixedDeltaTime; break;
+                case ForceMode.Impulse: velocity += force / mass; break;
+                default: velocity += force; break;
+            }
+        }
+
+        // A push away from the explosion, falling off linearly to nothing at its radius.
+        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius)
+        {
+            var away = transform.position - explosionPosition;
+            float distance = away.magnitude;
+            if (explosionRadius > 0 && distance > explosionRadius) return;
+            float falloff = explosionRadius > 0 ? 1f - distance / explosionRadius : 1f;
+            AddForce((distance > 1e-5f ? away / distance : Vector3.up) * explosionForce * falloff);
+        }
+    }
+
+    public class Collision
+    {
+        public Collision(Collider other)
+        {
+            collider = other;
+        }
+
+        public Collider collider { get; }
+        public GameObject gameObject { get { return collider.gameObject; } }
+        public Transform transform { get { return collider.transform; } }
+        public Rigidbody rigidbody { get { return collider.attachedRigidbody; } }
+    }
+
+    public struct RaycastHit
+    {
+        public Vector3 point;
+        public float distance;
+        public Collider collider;
+        public Transform transform { get { return collider.transform; } }
+    }
+
+    public static class Physics
+    {
+        public static Vector3 gravity = new Vector3(0, -9.81f, 0);
+
+        internal static List<Collider> Live(World world)
+        {
+            var list = new List<Collider>();
+            foreach (var go in world.objects)
+                if (go.activeInHierarchy)
+                    foreach (var c in go.components)
+                        if (c is Collider col && col.enabled) list.Add(col);
+            return list;
+        }
+
+        // One fixed step: bodies move, then the pairs that begin to overlap get their messages.
+        internal static void Step(World world)
+        {
+            float dt = Time.fixedDeltaTime;
+            foreach (var go in world.objects.ToArray())
+                if (go.activeInHierarchy)
+                    foreach (var body in go.GetComponents<Rigidbody>())
+                        if (!body.isKinematic)
+                        {
+                            if (body.useGravity) body.velocity += gravity * dt;
+                            body.transform.position += body.velocity * dt;
+                            float spin = body.angularVelocity.magnitude;
+                            if (spin > 1e-6f)
+                                body.transform.rotation = Quaternion.AngleAxis(spin * dt * Mathf.Rad2Deg, body.angularVelocity) * body.transform.rotation;
+                        }
+            var colliders = Live(world);
+            var now = new HashSet<(int, int)>();
+            var begun = new List<(Collider, Collider)>();
+            for (int i = 0; i < colliders.Count; i++)
+                for (int j = i + 1; j < colliders.Count; j++)
+                {
+                    Collider a = colliders[i], b = colliders[j];
+                    if (a.gameObject == b.gameObject || !Overlap(a, b)) continue;
+                    var ra = a.attachedRigidbody;
+                    if (ra != null && ra == b.attachedRigidbody) continue;
+                    var key = (Math.Min(a.GetInstanceID(), b.GetInstanceID()), Math.Max(a.GetInstanceID(), b.GetInstanceID()));
+                    now.Add(key);
+                    if (!world.overlaps.Contains(key)) begun.Add((a, b));
+                }
+            world.overlaps.Clear();
+            world.overlaps.UnionWith(now);
+            foreach (var (a, b) in begun)
+            {
+                if (a.isTrigger || b.isTrigger)
+                {
+                    Send(a, "OnTriggerEnter", b);
+                    Send(b, "OnTriggerEnter", a);
+                }
+                else if (a.attachedRigidbody != null || b.attachedRigidbody != null || a is CharacterController || b is CharacterController)
+                {
+                    Send(a, "OnCollisionEnter", new Collision(b));
+                    Send(b, "OnCollisionEnter", new Collision(a));
+                }
+            }
+        }
+
+        static void Send(Collider to, string message, object arg)
+        {
+            if (to.destroyed || !to.gameObject.activeInHierarchy) return;
+            foreach (var m in to.GetComponents<MonoBehaviour>()) World.Call(m, message, arg);
+        }
+
+        static bool Overlap(Collider a, Collider b)
+        {
+            if (a.Radius >= 0 && b.Radius >= 0) return Vector3.Distance(a.WorldCenter, b.WorldCenter) < a.Radius + b.Radius;
+            if (a.Radius >= 0) return SphereBox(a, b);
+            if (b.Radius >= 0) return SphereBox(b, a);
+            Vector3 ca = a.WorldCenter, cb = b.WorldCenter, ha = a.HalfExtents, hb = b.HalfExtents;
+            return Mathf.Abs(ca.x - cb.x) < ha.x + hb.x && Mathf.Abs(ca.y - cb.y) < ha.y + hb.y && Mathf.Abs(ca.z - cb.z) < ha.z + hb.z;
+        }
+
+        static bool SphereBox(Collider sphere, Collider box)
+        {
+            var c = sphere.WorldCenter;
+            return Vector3.Distance(c, Closest(box, c)) < sphere.Radius;
+        }
+
+        static Vector3 Closest(Collider box, Vector3 point)
+        {
+            Vector3 c = box.WorldCenter, h = box.HalfExtents;
+            return new Vector3(Mathf.Clamp(point.x, c.x - h.x, c.x + h.x), Mathf.Clamp(point.y, c.y - h.y, c.y + h.y), Mathf.Clamp(point.z, c.z - h.z, c.z + h.z));
+        }
+
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity)
+        {
+            return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance);
+        }
+
+        // The nearest active non-trigger collider along the ray; colliders holding the origin are not hit.
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity)
+        {
+            hitInfo = new RaycastHit();
+            var dir = direction.normalized;
+            float best = maxDistance;
+            foreach (var c in Live(World.Current))
+            {
+                if (c.isTrigger || c.gameObject.layer == 2) continue;
+                float? d = c.Radius >= 0 ? RaySphere(origin, dir, c.WorldCenter, c.Radius) : RayBox(origin, dir, c.WorldCenter, c.HalfExtents);
+                if (d != null && d.Value <= best)
+                {
+                    best = d.Value;
+                    hitInfo = new RaycastHit { point = origin + dir * d.Value, distance = d.Value, collider = c };
+                }
+            }
+            return hitInfo.collider != null;
+        }
+
+        static float? RaySphere(Vector3 o, Vector3 d, Vector3 c, float r)
+        {
+            var oc = o - c;
+            if (oc.sqrMagnitude <= r * r) return null;
+            float b = Vector3.Dot(oc, d);
+            float disc = b * b - (oc.sqrMagnitude - r * r);
+            if (disc < 0) return null;
+            float t = -b - Mathf.Sqrt(disc);
+            return t >= 0 ? t : (float?)null;
+        }
+
+        static float? RayBox(Vector3 o, Vector3 d, Vector3 c, Vector3 h)
+        {
+            float near = float.NegativeInfinity, far = float.PositiveInfinity;
+            for (int i = 0; i < 3; i++)
+            {
+                float oi = i == 0 ? o.x : i == 1 ? o.y : o.z, di = i == 0 ? d.x : i == 1 ? d.y : d.z;
+                float lo = (i == 0 ? c.x - h.x : i == 1 ? c.y - h.y : c.z - h.z), hi = (i == 0 ? c.x + h.x : i == 1 ? c.y + h.y : c.z + h.z);
+                if (Mathf.Abs(di) < 1e-8f)
+                {
+                    if (oi < lo || oi > hi) return null;
+                    continue;
+                }
+                float t1 = (lo - oi) / di, t2 = (hi - oi) / di;
+                near = Mathf.Max(near, Mathf.Min(t1, t2));
+                far = Mathf.Min(far, Mathf.Max(t1, t2));
+            }
+            if (near > far || near < 0) return null;
+            return near;
+        }
+    }
+}
