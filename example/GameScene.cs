@@ -454,6 +454,7 @@ public static partial class Scenes
         Go("Eyes", body).AddComponent<SkinnedMeshRenderer>().tag = "ignore_material";
         body.AddComponent<Animator>();
         var gun = Go("Gun", remote, 0.3f, 1.2f, 0.3f);
+        Go("Muzzle", Go("GunAnchor", gun), 0, 0, 0.5f).AddComponent<NetworkProjectileEmitterPoint>();
         var target = gun.AddComponent<NetworkTransformTarget>();
         target.bridgeID = "gun";
         target.rotationX = target.rotationY = true;
@@ -487,7 +488,9 @@ public static partial class Scenes
             foreach (var character in Characters)
             {
                 var preview = Go(character, item.gameObject);
-                preview.AddComponent<Animator>().Play("Idle");
+                var previewAnimator = preview.AddComponent<Animator>();
+                previewAnimator.Play("Idle");
+                previewAnimator.printTriggers = true;
                 preview.AddComponent<SkinnedMeshRenderer>();
                 Go("Eyes", preview).AddComponent<SkinnedMeshRenderer>().tag = "ignore_material";
                 var animator = preview.AddComponent<CharacterSelectionAnimator>();
@@ -520,7 +523,9 @@ public static partial class Scenes
     {
         var bozo = Go(name, parent, x, 0, z);
         var animator = Scene<BozoAnimator>(bozo);
-        bozo.AddComponent<Animator>().Play("Idle");
+        var bozoAnimator = bozo.AddComponent<Animator>();
+        bozoAnimator.Play("Idle");
+        bozoAnimator.printTriggers = true;
         animator.audioSource = Audio(bozo, 1);
         animator.audioTaunts = new List<AudioClip> { Clip("Taunt_Hoho", 2), Clip("Taunt_Eggs", 3), Clip("Taunt_Train", 2) };
         animator.audioStory = new List<AudioClip> { Clip(name + "_Story", 5) };

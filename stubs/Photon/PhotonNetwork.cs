@@ -345,12 +345,13 @@ internal sealed class PhotonClient
         var ids = go.GetComponentsInChildren<PhotonView>(true).Select(v => NewViewId()).ToArray();
         int actor = player.ID;
         double time = Time.time;
-        Setup(go, ids, actor, time);
+        // The event goes out first, so what OnPhotonInstantiate sends follows it for later joiners.
         if (!offline)
         {
             var e = new NetEvent(actor, ids.FirstOrDefault(), c => c.ReceiveInstantiate(prefab, position, rotation, ids, actor, time));
             Server.Send(this, e, false, true);
         }
+        Setup(go, ids, actor, time);
         return go;
     }
 

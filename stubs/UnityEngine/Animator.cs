@@ -18,7 +18,10 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
+        static readonly Dictionary<int, string> names = new Dictionary<int, string>();
         public float speed = 1f;
+        // Driver member: an animator on the big screen prints its triggers, as cameras and texts print.
+        public bool printTriggers;
         [SerializeField]
         int m_State;
         readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
@@ -36,6 +39,7 @@ namespace UnityEngine
             {
                 uint h = 2166136261;
                 foreach (char ch in name) h = (h ^ ch) * 16777619;
+                names[(int)h] = name;
                 return (int)h;
             }
         }
@@ -47,7 +51,11 @@ namespace UnityEngine
         }
 
         public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
-        public void SetTrigger(int id) { parameters[id] = true; }
+        public void SetTrigger(int id)
+        {
+            parameters[id] = true;
+            if (printTriggers) Debug.Log("animator " + name + ": " + names[id]);
+        }
         public void ResetTrigger(string name) { parameters[StringToHash(name)] = false; }
         public void SetBool(string name, bool value) { parameters[StringToHash(name)] = value; }
         public void SetBool(int id, bool value) { parameters[id] = value; }

@@ -76,8 +76,7 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>() where T : Object
         {
             var list = new List<T>();
-            foreach (var go in World.Current.objects)
-                if (go.activeInHierarchy)
+            foreach (var go in World.Current.Active())
                 {
                     if (go is T g) list.Add(g);
                     foreach (var c in go.components) if (c is T t) list.Add(t);
@@ -250,6 +249,7 @@ namespace UnityEngine
         {
             this.name = name;
             world = World.Current;
+            world.version++;
             transform = rect ? new RectTransform() : new Transform();
             transform.go = this;
             components.Add(transform);
@@ -270,6 +270,7 @@ namespace UnityEngine
             if (value == activeSelfValue) return;
             if (!value) world.Deactivate(this);
             activeSelfValue = value;
+            world.version++;
             if (value) world.Activate(this);
         }
 
@@ -294,6 +295,7 @@ namespace UnityEngine
             var c = (Component)Activator.CreateInstance(type, true);
             c.go = this;
             components.Add(c);
+            world.version++;
             return c;
         }
 
@@ -306,6 +308,7 @@ namespace UnityEngine
             foreach (var child in old.children) child.p = rect;
             if (old.p != null) old.p.children[old.p.children.IndexOf(old)] = rect;
             components[components.IndexOf(old)] = rect;
+            world.version++;
             transform = rect;
             return rect;
         }
@@ -357,7 +360,7 @@ namespace UnityEngine
 
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {
-            return World.Current.objects.Where(go => go.tag == tag && go.activeInHierarchy).ToArray();
+            return World.Current.Active().Where(go => go.tag == tag).ToArray();
         }
 
         public static GameObject FindGameObjectWithTag(string tag)
@@ -367,7 +370,7 @@ namespace UnityEngine
 
         public static GameObject Find(string name)
         {
-            return World.Current.objects.FirstOrDefault(go => go.name == name && go.activeInHierarchy);
+            return World.Current.Active().FirstOrDefault(go => go.name == name);
         }
 
         // Calls the method on every MonoBehaviour of this GameObject, with or without the value.

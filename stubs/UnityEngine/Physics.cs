@@ -88,9 +88,9 @@ namespace UnityEngine
                 float bottomAfter = bottomBefore + motion.y;
                 var c = WorldCenter + motion;
                 float? top = null;
-                foreach (var box in Physics.Live(gameObject.world).OfType<BoxCollider>())
+                foreach (var box in gameObject.world.Colliders().OfType<BoxCollider>())
                 {
-                    if (box.isTrigger || box.gameObject == gameObject) continue;
+                    if (!box.enabled || box.isTrigger || box.gameObject == gameObject) continue;
                     var bc = box.WorldCenter;
                     var bh = box.HalfExtents;
                     float boxTop = bc.y + bh.y;
@@ -163,44 +163,32 @@ namespace UnityEngine
     {
         public static Vector3 gravity = new Vector3(0, -9.81f, 0);
 
-        internal static List<Collider> Live(World world)
-        {
-            var list = new List<Collider>();
-            foreach (var go in world.objects)
-                if (go.activeInHierarchy)
-                    foreach (var c in go.components)
-                        if (c is Collider col && col.enabled) list.Add(col);
-            return list;
-        }
-
         // One fixed step: bodies move, then the pairs that begin to overlap get their messages.
         internal static void Step(World world)
         {
             float dt = Time.fixedDeltaTime;
-            foreach (var go in world.objects.ToArray())
-                if (go.activeInHierarchy)
-                    foreach (var body in go.GetComponents<Rigidbody>())
-                        if (!body.isKinematic)
-                        {
-                            if (body.useGravity) body.velocity += gravity * dt;
-                            body.transform.position += body.velocity * dt;
-                            float spin = body.angularVelocity.magnitude;
-                            if (spin > 1e-6f)
-                                body.transform.rotation = Quaternion.AngleAxis(spin * dt * Mathf.Rad2Deg, body.angularVelocity) * body.transform.rotation;
-                        }
-            var colliders = Live(world);
+            foreach (var go in world.Active().ToArray())
+                foreach (var body in go.GetComponents<Rigidbody>())
+                    if (!body.isKinematic && !body.destroyed)
+                    {
+                        if (body.useGravity) body.velocity += gravity * dt;
+                        body.transform.position += body.velocity * dt;
+                        float spin = body.angularVelocity.magnitude;
+                        if (spin > 1e-6f)
+                            body.transform.rotation = Quaternion.AngleAxis(spin * dt * Mathf.Rad2Deg, body.angularVelocity) * body.transform.rotation;
+                    }
+            var shapes = world.Colliders().Where(c => c.enabled).Select(c => new Shape(c)).ToArray();
             var now = new HashSet<(int, int)>();
             var begun = new List<(Collider, Collider)>();
-            for (int i = 0; i < colliders.Count; i++)
-                for (int j = i + 1; j < colliders.Count; j++)
+            for (int i = 0; i < shapes.Length; i++)
+                for (int j = i + 1; j < shapes.Length; j++)
                 {
-                    Collider a = colliders[i], b = colliders[j];
-                    if (a.gameObject == b.gameObject || !Overlap(a, b)) continue;
-                    var ra = a.attachedRigidbody;
-                    if (ra != null && ra == b.attachedRigidbody) continue;
-                    var key = (Math.Min(a.GetInstanceID(), b.GetInstanceID()), Math.Max(a.GetInstanceID(), b.GetInstanceID()));
+                    Shape a = shapes[i], b = shapes[j];
+                    if (a.collider.gameObject == b.collider.gameObject || !a.Overlaps(b)) continue;
+                    if (a.body != null && a.body == b.body) continue;
+                    var key = (Math.Min(a.id, b.id), Math.Max(a.id, b.id));
                     now.Add(key);
-                    if (!world.overlaps.Contains(key)) begun.Add((a, b));
+                    if (!world.overlaps.Contains(key)) begun.Add((a.collider, b.collider));
                 }
             world.overlaps.Clear();
             world.overlaps.UnionWith(now);
@@ -225,25 +213,41 @@ namespace UnityEngine
             foreach (var m in to.GetComponents<MonoBehaviour>()) World.Call(m, message, arg);
         }
 
-        static bool Overlap(Collider a, Collider b)
+        // A collider's world shape for one step: a sphere (radius >= 0) or an axis-aligned box.
+        struct Shape
         {
-            if (a.Radius >= 0 && b.Radius >= 0) return Vector3.Distance(a.WorldCenter, b.WorldCenter) < a.Radius + b.Radius;
-            if (a.Radius >= 0) return SphereBox(a, b);
-            if (b.Radius >= 0) return SphereBox(b, a);
-            Vector3 ca = a.WorldCenter, cb = b.WorldCenter, ha = a.HalfExtents, hb = b.HalfExtents;
-            return Mathf.Abs(ca.x - cb.x) < ha.x + hb.x && Mathf.Abs(ca.y - cb.y) < ha.y + hb.y && Mathf.Abs(ca.z - cb.z) < ha.z + hb.z;
-        }
+            public Collider collider;
+            public Rigidbody body;
+            public Vector3 center, half;
+            public float radius;
+            public int id;
 
-        static bool SphereBox(Collider sphere, Collider box)
-        {
-            var c = sphere.WorldCenter;
-            return Vector3.Distance(c, Closest(box, c)) < sphere.Radius;
-        }
+            public Shape(Collider c)
+            {
+                collider = c;
+                body = c.attachedRigidbody;
+                center = c.WorldCenter;
+                half = c.HalfExtents;
+                radius = c.Radius;
+                id = c.GetInstanceID();
+            }
 
-        static Vector3 Closest(Collider box, Vector3 point)
-        {
-            Vector3 c = box.WorldCenter, h = box.HalfExtents;
-            return new Vector3(Mathf.Clamp(point.x, c.x - h.x, c.x + h.x), Mathf.Clamp(point.y, c.y - h.y, c.y + h.y), Mathf.Clamp(point.z, c.z - h.z, c.z + h.z));
+            public bool Overlaps(Shape b)
+            {
+                if (radius >= 0 && b.radius >= 0) return Vector3.Distance(center, b.center) < radius + b.radius;
+                if (radius >= 0) return b.Distance(center) < radius;
+                if (b.radius >= 0) return Distance(b.center) < b.radius;
+                return Mathf.Abs(center.x - b.center.x) < half.x + b.half.x && Mathf.Abs(center.y - b.center.y) < half.y + b.half.y
+                    && Mathf.Abs(center.z - b.center.z) < half.z + b.half.z;
+            }
+
+            // From a point to the nearest point of this box.
+            float Distance(Vector3 p)
+            {
+                var closest = new Vector3(Mathf.Clamp(p.x, center.x - half.x, center.x + half.x), Mathf.Clamp(p.y, center.y - half.y, center.y + half.y),
+                    Mathf.Clamp(p.z, center.z - half.z, center.z + half.z));
+                return Vector3.Distance(p, closest);
+            }
         }
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity)
@@ -257,9 +261,9 @@ namespace UnityEngine
             hitInfo = new RaycastHit();
             var dir = direction.normalized;
             float best = maxDistance;
-            foreach (var c in Live(World.Current))
+            foreach (var c in World.Current.Colliders())
             {
-                if (c.isTrigger || c.gameObject.layer == 2) continue;
+                if (!c.enabled || c.isTrigger || c.gameObject.layer == 2) continue;
                 float? d = c.Radius >= 0 ? RaySphere(origin, dir, c.WorldCenter, c.Radius) : RayBox(origin, dir, c.WorldCenter, c.HalfExtents);
                 if (d != null && d.Value <= best)
                 {

@@ -4,9 +4,24 @@ namespace UnityEngine
 {
     public class Camera : Behaviour
     {
+        int changedFrame = -1;
+        bool onBefore, printed;
+
+        // Prints in a frame in which it went from off to on, not when switched off and on again.
         internal override void OnEnabledChanged()
         {
-            if (enabled) Debug.Log("camera " + name);
+            int frame = gameObject.world.frameCount;
+            if (changedFrame != frame)
+            {
+                changedFrame = frame;
+                onBefore = !enabled;
+                printed = false;
+            }
+            if (enabled && !onBefore && !printed)
+            {
+                printed = true;
+                Debug.Log("camera " + name);
+            }
         }
     }
 

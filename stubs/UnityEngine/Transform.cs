@@ -79,6 +79,7 @@ namespace UnityEngine
             if (p != null) p.children.Remove(this);
             p = parent;
             if (p != null) p.children.Add(this);
+            gameObject.world.version++;
         }
 
         public Vector3 TransformPoint(Vector3 point)

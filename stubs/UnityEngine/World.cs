@@ -32,7 +32,12 @@ namespace UnityEngine
         internal readonly HashSet<(int, int)> overlaps = new HashSet<(int, int)>();
         readonly List<Object> toDestroy = new List<Object>();
         readonly Dictionary<Type, object> services = new Dictionary<Type, object>();
-        internal int frameCount;
+        internal int frameCount, version;
+        int cachedVersion = -1;
+        List<GameObject> active;
+        List<MonoBehaviour> behaviours;
+        List<Animator> animators;
+        List<Collider> colliders;
         internal bool loading, inEndOfFrame;
         internal Scene scene = new Scene(-1, "");
         internal int pendingScene = -1;
@@ -165,7 +170,8 @@ namespace UnityEngine
             foreach (var c in coroutines.ToArray())
                 if (c.waitEndOfFrame < 0 && c.resumeFrame < frameCount && Time.now >= c.resumeTime - 1e-6) c.Resume();
             foreach (var b in Behaviours()) if (b.started && b.IsLive) Call(b, "LateUpdate");
-            foreach (var a in Behaviours<Animator>(false))
+            Refresh();
+            foreach (var a in animators.Where(a => a.IsLive))
                 foreach (var b in a.GetComponents<MonoBehaviour>()) if (b.IsLive) Call(b, "OnAnimatorIK");
             EndOfFrame();
             Current = previous;
@@ -193,20 +199,20 @@ namespace UnityEngine
             down.Clear();
         }
 
-        List<MonoBehaviour> Behaviours()
+        // What is active is kept until something is created, destroyed, activated, reparented or added.
+        void Refresh()
         {
-            return Behaviours<MonoBehaviour>(true);
+            if (cachedVersion == version) return;
+            cachedVersion = version;
+            active = objects.Where(go => go.activeInHierarchy).ToList();
+            behaviours = active.SelectMany(go => go.components.OfType<MonoBehaviour>()).ToList();
+            animators = active.SelectMany(go => go.components.OfType<Animator>()).ToList();
+            colliders = active.SelectMany(go => go.components.OfType<Collider>()).ToList();
         }
 
-        List<T> Behaviours<T>(bool includeDisabled) where T : Behaviour
-        {
-            var list = new List<T>();
-            foreach (var go in objects)
-                if (go.activeInHierarchy)
-                    foreach (var c in go.components)
-                        if (c is T b && (includeDisabled || b.enabled)) list.Add(b);
-            return list;
-        }
+        internal List<GameObject> Active() { Refresh(); return active; }
+        List<MonoBehaviour> Behaviours() { Refresh(); return behaviours; }
+        internal List<Collider> Colliders() { Refresh(); return colliders; }
 
         internal void ScheduleDestroy(Object o)
         {
@@ -266,6 +272,7 @@ namespace UnityEngine
                 }
                 if (component is MonoBehaviour m) coroutines.RemoveAll(r => r.owner == m);
                 component.gameObject.components.Remove(component);
+                version++;
                 component.destroyed = true;
                 return;
             }
@@ -281,6 +288,7 @@ namespace UnityEngine
                 }
                 t.gameObject.destroyed = true;
                 objects.Remove(t.gameObject);
+                version++;
             }
             if (go.transform.parent != null) go.transform.parent.children.Remove(go.transform);
             go.transform.p = null;

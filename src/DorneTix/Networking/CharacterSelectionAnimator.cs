@@ -121,7 +121,7 @@ namespace DorneTix.Networking
 		{
 			if(animator == null)
 			{
-				animator = GetComponentInChildren<Animator>();		
+				animator = GetComponentInChildren<Animator>(true);		
 			}
 
 			if(cameraManager == null)
