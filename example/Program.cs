@@ -41,13 +41,15 @@ public static class Program
         return 0;
     }
 
-    static void Start(string name, NetworkManager.NetworkMode mode, bool offline)
+    // A device: its world, how it connects, and the splash scene loaded.
+    public static World Start(string name, NetworkManager.NetworkMode mode, bool offline)
     {
         var world = new World(name);
         var device = world.Service<Device>();
         device.mode = mode;
         device.offline = offline;
         world.LoadScene(0);
+        return world;
     }
 
     // [world] press KEY..., hold KEY, release KEY, send OBJECT METHOD [ARG]; wait SECONDS; quit.
