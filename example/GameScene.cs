@@ -322,6 +322,8 @@ public static partial class Scenes
         controller.trackPosition = controller.trackRotation = controller.snapPosition = true;
         controller.animatorLocomotion = controller.canJump = true;
         controller.moveSpeedMax = 1.5f;
+        // The jump's lift must exceed gravity (9.81) to leave the ground.
+        controller.jumpStrength = 15;
         controller.jumpAudio = Audio(Go("JumpAudio", mutant), 1);
         var collision = mutant.AddComponent<MutantCollision>();
         collision.mutantType = type;

@@ -48,7 +48,7 @@ namespace DorneTix.Networking
 
             transform.position = pos;
             transform.eulerAngles = rot;
-            transform.Rotate(transform.forward, Random.Range(-90.0f, 90.0f));
+            transform.Rotate(Vector3.forward, Random.Range(-90.0f, 90.0f));
             
             // Cancel velocity
             rigidBody.velocity = Vector3.zero;
