@@ -275,7 +275,7 @@ public static partial class Scenes
         var chocolate = Pooled(Projectile("Chocolate", 6, 0), 10);
         Pooled(Egg("Egg_Blue"), 8);
         Pooled(Egg("Egg_Gold"), 8);
-        var mini = Pooled(Mutant("Mutant_Mini", MutantCollision.MutantType.Crawler, null), 12);
+        var mini = Pooled(Mutant("Mutant_Mini", MutantCollision.MutantType.Crawler, null), 18);
         var factoryEgg = Prefab("FactoryEgg");
         factoryEgg.layer = LayerMask.NameToLayer("Eggs");
         View(factoryEgg, false);

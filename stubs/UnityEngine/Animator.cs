@@ -57,18 +57,12 @@ namespace UnityEngine
             if (printTriggers) Debug.Log("animator " + name + ": " + names[id]);
         }
         public void ResetTrigger(string name) { parameters[StringToHash(name)] = false; }
-        public void SetBool(string name, bool value) { parameters[StringToHash(name)] = value; }
-        public void SetBool(int id, bool value) { parameters[id] = value; }
         public bool GetBool(string name) { return Get<bool>(StringToHash(name)); }
-        public bool GetBool(int id) { return Get<bool>(id); }
         public void SetInteger(string name, int value) { parameters[StringToHash(name)] = value; }
         public void SetInteger(int id, int value) { parameters[id] = value; }
-        public int GetInteger(string name) { return Get<int>(StringToHash(name)); }
-        public int GetInteger(int id) { return Get<int>(id); }
         public void SetFloat(string name, float value) { parameters[StringToHash(name)] = value; }
         public void SetFloat(int id, float value) { parameters[id] = value; }
         public float GetFloat(string name) { return Get<float>(StringToHash(name)); }
-        public float GetFloat(int id) { return Get<float>(id); }
 
         public void Play(string stateName, int layer = -1, float normalizedTime = 0f)
         {
@@ -92,7 +86,6 @@ namespace UnityEngine
         public void SetIKPositionWeight(AvatarIKGoal goal, float value) { ikPositionWeights[goal] = value; }
         public float GetIKPositionWeight(AvatarIKGoal goal) { return ikPositionWeights.TryGetValue(goal, out var v) ? v : 0f; }
         public void SetIKRotationWeight(AvatarIKGoal goal, float value) { ikRotationWeights[goal] = value; }
-        public float GetIKRotationWeight(AvatarIKGoal goal) { return ikRotationWeights.TryGetValue(goal, out var v) ? v : 0f; }
         public void SetLookAtWeight(float weight) { lookAtWeight = weight; }
         public void SetLookAtPosition(Vector3 lookAtPosition) { this.lookAtPosition = lookAtPosition; }
     }

@@ -7,16 +7,10 @@ namespace UnityEngine
     public static class Mathf
     {
         public const float PI = (float)Math.PI;
-        public const float Deg2Rad = PI * 2f / 360f;
         public const float Rad2Deg = 360f / (PI * 2f);
-        public const float Infinity = float.PositiveInfinity;
-        public static readonly float Epsilon = float.Epsilon;
 
         public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
-        public static float LerpUnclamped(float a, float b, float t) { return a + (b - a) * t; }
-        public static float InverseLerp(float a, float b, float value) { return a != b ? Clamp01((value - a) / (b - a)) : 0f; }
         public static float Clamp(float value, float min, float max) { return value < min ? min : value > max ? max : value; }
-        public static int Clamp(int value, int min, int max) { return value < min ? min : value > max ? max : value; }
         public static float Clamp01(float value) { return value < 0f ? 0f : value > 1f ? 1f : value; }
         public static float Min(float a, float b) { return a < b ? a : b; }
         public static int Min(int a, int b) { return a < b ? a : b; }
@@ -25,18 +19,7 @@ namespace UnityEngine
         public static float Abs(float f) { return Math.Abs(f); }
         public static int Abs(int value) { return Math.Abs(value); }
         public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
-        public static float Sin(float f) { return (float)Math.Sin(f); }
-        public static float Cos(float f) { return (float)Math.Cos(f); }
-        public static float Tan(float f) { return (float)Math.Tan(f); }
-        public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
-        public static float Acos(float f) { return (float)Math.Acos(f); }
-        public static float Asin(float f) { return (float)Math.Asin(f); }
         public static float Sign(float f) { return f >= 0f ? 1f : -1f; }
-
-        public static bool Approximately(float a, float b)
-        {
-            return Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8f);
-        }
 
         public static float Repeat(float t, float length)
         {
@@ -49,26 +32,16 @@ namespace UnityEngine
             return current + Sign(target - current) * maxDelta;
         }
 
+        // Unity's critically damped spring, over this frame's deltaTime.
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime)
         {
-            return SmoothDamp(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime);
-        }
-
-        public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed)
-        {
-            return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
-        }
-
-        public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
-        {
+            float deltaTime = Time.deltaTime;
             smoothTime = Math.Max(0.0001f, smoothTime);
             float omega = 2f / smoothTime;
             float k = omega * deltaTime;
             float exp = 1f / (1f + k + 0.48f * k * k + 0.235f * k * k * k);
             float goal = target;
-            float maxChange = maxSpeed * smoothTime;
-            float change = Clamp(current - target, -maxChange, maxChange);
-            target = current - change;
+            float change = current - target;
             float temp = (currentVelocity + omega * change) * deltaTime;
             currentVelocity = (currentVelocity - omega * temp) * exp;
             float output = target + (change + temp) * exp;
@@ -99,14 +72,7 @@ namespace UnityEngine
         public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
         public static Color red { get { return new Color(1f, 0f, 0f, 1f); } }
         public static Color green { get { return new Color(0f, 1f, 0f, 1f); } }
-        public static Color blue { get { return new Color(0f, 0f, 1f, 1f); } }
         public static Color yellow { get { return new Color(1f, 0.92f, 0.016f, 1f); } }
-        public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
-        }
     }
 
     public static class Random
@@ -150,7 +116,5 @@ namespace UnityEngine
             this.origin = origin;
             this.direction = direction.normalized;
         }
-
-        public Vector3 GetPoint(float distance) { return origin + direction * distance; }
     }
 }

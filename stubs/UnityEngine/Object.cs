@@ -477,15 +477,5 @@ namespace UnityEngine
         {
             gameObject.world.coroutines.RemoveAll(c => c.root == routine);
         }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            gameObject.world.coroutines.Remove(routine);
-        }
-
-        public void StopAllCoroutines()
-        {
-            gameObject.world.coroutines.RemoveAll(c => c.owner == this);
-        }
     }
 }

@@ -7,8 +7,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
-
     public class Collider : Component
     {
         [SerializeField]
@@ -19,8 +17,6 @@ namespace UnityEngine
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
 
         public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
-
-        internal bool Live { get { return m_Enabled && !destroyed && gameObject.activeInHierarchy; } }
 
         internal Vector3 WorldCenter { get { return transform.TransformPoint(center); } }
 
@@ -116,15 +112,10 @@ namespace UnityEngine
         public bool isKinematic;
         public bool useGravity = true;
 
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+        // A force over one fixed step (Unity's default force mode).
+        public void AddForce(Vector3 force)
         {
-            switch (mode)
-            {
-                case ForceMode.Force: velocity += force / mass * Time.fixedDeltaTime; break;
-                case ForceMode.Acceleration: velocity += force * Time.fixedDeltaTime; break;
-                case ForceMode.Impulse: velocity += force / mass; break;
-                default: velocity += force; break;
-            }
+            velocity += force / mass * Time.fixedDeltaTime;
         }
 
         // A push away from the explosion, falling off linearly to nothing at its radius.
@@ -148,7 +139,6 @@ namespace UnityEngine
         public Collider collider { get; }
         public GameObject gameObject { get { return collider.gameObject; } }
         public Transform transform { get { return collider.transform; } }
-        public Rigidbody rigidbody { get { return collider.attachedRigidbody; } }
     }
 
     public struct RaycastHit

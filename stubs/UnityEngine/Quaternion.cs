@@ -159,13 +159,6 @@ namespace UnityEngine
             return Normalize(new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb));
         }
 
-        public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            if (Dot(a, b) < 0f) b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-            return LerpRaw(a, b, t);
-        }
-
         static Quaternion LerpRaw(Quaternion a, Quaternion b, float t)
         {
             float s = 1f - t;
@@ -178,8 +171,6 @@ namespace UnityEngine
             if (m < 1e-6f) return identity;
             return new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m);
         }
-
-        public Quaternion normalized { get { return Normalize(this); } }
 
         public Vector3 eulerAngles
         {

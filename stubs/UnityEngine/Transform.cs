@@ -1,12 +1,11 @@
 // Stand-in for the Unity engine: Transform hierarchy (position, rotation and scale, local and world).
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public enum Space { World, Self }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Vector3 lp = Vector3.zero, ls = Vector3.one;
         internal Quaternion lr = Quaternion.identity;
@@ -37,16 +36,6 @@ namespace UnityEngine
         public Vector3 right { get { return rotation * Vector3.right; } }
         public Transform root { get { return p == null ? this : p.root; } }
         public int childCount { get { return children.Count; } }
-
-        public Transform GetChild(int index)
-        {
-            return children[index];
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return children.ToArray().GetEnumerator();
-        }
 
         public Transform parent
         {
@@ -93,16 +82,6 @@ namespace UnityEngine
             var local = (p == null ? point : p.InverseTransformPoint(point)) - lp;
             local = Quaternion.Inverse(lr) * local;
             return new Vector3(local.x / ls.x, local.y / ls.y, local.z / ls.z);
-        }
-
-        public Vector3 TransformDirection(Vector3 direction)
-        {
-            return rotation * direction;
-        }
-
-        public Vector3 InverseTransformDirection(Vector3 direction)
-        {
-            return Quaternion.Inverse(rotation) * direction;
         }
 
         public void Translate(Vector3 translation, Space relativeTo = Space.Self)

@@ -14,17 +14,7 @@ namespace UnityEngine
             this.y = y;
         }
 
-        public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
         public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
-        public static Vector2 operator -(Vector2 a) { return new Vector2(-a.x, -a.y); }
-        public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
-        public static Vector2 operator *(float d, Vector2 a) { return new Vector2(a.x * d, a.y * d); }
-        public static Vector2 operator /(Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1})", x, y);
-        }
     }
 
     public struct Vector3
@@ -48,11 +38,8 @@ namespace UnityEngine
         public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
         public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
         public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
-        public static Vector3 down { get { return new Vector3(0f, -1f, 0f); } }
         public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
-        public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
         public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
-        public static Vector3 left { get { return new Vector3(-1f, 0f, 0f); } }
 
         public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
@@ -84,8 +71,6 @@ namespace UnityEngine
             }
         }
 
-        public void Normalize() { this = normalized; }
-
         public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { return a + (b - a) * Mathf.Clamp01(t); }
         public static float Dot(Vector3 a, Vector3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
@@ -105,36 +90,16 @@ namespace UnityEngine
 
         public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
 
-        public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
-        {
-            Vector3 delta = target - current;
-            float sq = delta.sqrMagnitude;
-            if (sq == 0f || (maxDistanceDelta >= 0f && sq <= maxDistanceDelta * maxDistanceDelta)) return target;
-            return current + delta / (float)Math.Sqrt(sq) * maxDistanceDelta;
-        }
-
+        // Unity's critically damped spring, over this frame's deltaTime.
         public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime)
         {
-            return SmoothDamp(current, target, ref currentVelocity, smoothTime, Mathf.Infinity, Time.deltaTime);
-        }
-
-        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed)
-        {
-            return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
-        }
-
-        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
-        {
+            float deltaTime = Time.deltaTime;
             smoothTime = Math.Max(0.0001f, smoothTime);
             float omega = 2f / smoothTime;
             float k = omega * deltaTime;
             float exp = 1f / (1f + k + 0.48f * k * k + 0.235f * k * k * k);
             Vector3 goal = target;
             Vector3 change = current - target;
-            float maxChange = maxSpeed * smoothTime;
-            float sq = change.sqrMagnitude;
-            if (sq > maxChange * maxChange) change = change / (float)Math.Sqrt(sq) * maxChange;
-            target = current - change;
             Vector3 temp = (currentVelocity + omega * change) * deltaTime;
             currentVelocity = (currentVelocity - omega * temp) * exp;
             Vector3 output = target + (change + temp) * exp;
