@@ -34,7 +34,7 @@ public class GameTests
         Assert.False(items[0].characterAnimators[3].characterAnimator.GetComponent<Animator>().GetBool("Wave"));
         phone.In(() => PhotonNetwork.Disconnect());
         Game.Run(0.5f);
-        Assert.Equal(1, Game.Operator.Find<GameManager>().Players.Count);
+        Assert.Single(Game.Operator.Find<GameManager>().Players);
         Assert.Equal(new[] { "Bunny_White", "", "", "", "" }, Previews(Game.Operator));
     }
 

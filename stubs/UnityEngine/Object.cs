@@ -156,7 +156,7 @@ namespace UnityEngine
         {
             for (var t = type; t != null && t != typeof(object) && t != typeof(Object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsInitOnly && !f.IsNotSerialized
+                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false)
                         && !typeof(Delegate).IsAssignableFrom(f.FieldType))
                         yield return f;
         }
