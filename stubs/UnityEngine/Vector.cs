@@ -90,25 +90,11 @@ namespace UnityEngine
 
         public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
 
-        // Unity's critically damped spring, over this frame's deltaTime.
+        // Unity's critically damped spring, each axis as Mathf.SmoothDamp does it.
         public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime)
         {
-            float deltaTime = Time.deltaTime;
-            smoothTime = Math.Max(0.0001f, smoothTime);
-            float omega = 2f / smoothTime;
-            float k = omega * deltaTime;
-            float exp = 1f / (1f + k + 0.48f * k * k + 0.235f * k * k * k);
-            Vector3 goal = target;
-            Vector3 change = current - target;
-            Vector3 temp = (currentVelocity + omega * change) * deltaTime;
-            currentVelocity = (currentVelocity - omega * temp) * exp;
-            Vector3 output = target + (change + temp) * exp;
-            if (Dot(goal - current, output - goal) > 0f)
-            {
-                output = goal;
-                currentVelocity = zero;
-            }
-            return output;
+            return new Vector3(Mathf.SmoothDamp(current.x, target.x, ref currentVelocity.x, smoothTime),
+                Mathf.SmoothDamp(current.y, target.y, ref currentVelocity.y, smoothTime), Mathf.SmoothDamp(current.z, target.z, ref currentVelocity.z, smoothTime));
         }
 
         public override string ToString()
