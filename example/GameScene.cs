@@ -221,9 +221,10 @@ public static partial class Scenes
     {
         var root = Go("Music");
         var music = Scene<MusicManager>(root);
+        // NONE is silence: a state with no clip.
         foreach (MusicManager.GameMusicMode mode in System.Enum.GetValues(typeof(MusicManager.GameMusicMode)))
-            if (mode != MusicManager.GameMusicMode.NONE)
-                music.musicStates.Add(new MusicManager.MusicState { musicMode = mode, musicClip = Clip("Music_" + mode, 60), loop = mode != MusicManager.GameMusicMode.Victory });
+            music.musicStates.Add(mode == MusicManager.GameMusicMode.NONE ? new MusicManager.MusicState { musicMode = mode, maxVolume = 0 }
+                : new MusicManager.MusicState { musicMode = mode, musicClip = Clip("Music_" + mode, 60), loop = mode != MusicManager.GameMusicMode.Victory });
         foreach (var channel in new[] { "MusicChannelA", "MusicChannelB" })
             music.musicChannels.Add(new MusicManager.MusicChannel { audioSource = Go(channel, root).AddComponent<AudioSource>() });
         return music;
@@ -647,6 +648,7 @@ public static partial class Scenes
         controller.doorOpen = Clip("DoorOpen", 1);
         controller.doorClose = Clip("DoorClose", 1);
         foreach (var (x, z) in new[] { (14f, -4f), (-3f, 10f), (17f, 22f) }) Go("Crate", null, x, 0, z).AddComponent<ExplodeReact>();
+        Go("Car", null, -10, 0, -10).AddComponent<UnityStandardAssets.Vehicles.Car.CarUserControl>();
         var explosion = Pooled(Effect("BarrelExplosion", 2), 2);
         foreach (var z in new[] { -11.3f, -14f })
         {

@@ -52,8 +52,8 @@ public static class Program
         return world;
     }
 
-    // [world] press KEY..., hold KEY, release KEY, send OBJECT METHOD [ARG]; wait SECONDS; quit.
-    static bool Run(string[] words)
+    // [world] press KEY..., hold KEY, release KEY, send OBJECT METHOD [ARG], aim PITCH YAW; wait SECONDS; quit.
+    public static bool Run(string[] words)
     {
         if (words.Length == 0) return true;
         var world = World.All.FirstOrDefault(w => w.Name == words[0]);
@@ -61,7 +61,7 @@ public static class Program
         else world = World.All[0];
         var command = words.FirstOrDefault();
         KeyCode[] keys;
-        float seconds;
+        float seconds, pitch, yaw;
         if (command == "quit") return false;
         if (command == "wait" && words.Length == 2 && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out seconds))
             for (int frame = (int)Math.Round(seconds * 60); frame > 0; frame--)
@@ -77,6 +77,14 @@ public static class Program
             else target.SendMessage(words[2], words.Length == 4 ? words[3] : null);
             previous.Enter();
         }
+        else if (command == "aim" && words.Length == 3 && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out pitch)
+            && float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out yaw))
+        {
+            // The Daydream controller's orientation, which aims a phone's gun.
+            var previous = world.Enter();
+            GvrControllerInput.Orientation = Quaternion.Euler(pitch, yaw, 0);
+            previous.Enter();
+        }
         else if ((command == "press" || command == "hold" || command == "release") && words.Length > 1 && TryKeys(words.Skip(1), out keys))
         {
             if (command == "press") world.Press(keys);
@@ -84,7 +92,7 @@ public static class Program
             else if (keys.Length == 1) world.Release(keys[0]);
             else Console.WriteLine(command + " takes one key");
         }
-        else Console.WriteLine("unknown command: " + string.Join(" ", words) + " (commands: [world] press KEY..., hold KEY, release KEY, send OBJECT METHOD [ARG]; wait SECONDS; quit)");
+        else Console.WriteLine("unknown command: " + string.Join(" ", words) + " (commands: [world] press KEY..., hold KEY, release KEY, send OBJECT METHOD [ARG], aim PITCH YAW; wait SECONDS; quit)");
         return true;
     }
 
@@ -110,7 +118,8 @@ public static class Program
 
     static bool TryKeys(System.Collections.Generic.IEnumerable<string> names, out KeyCode[] keys)
     {
-        keys = names.Select(n => Enum.TryParse(n, true, out KeyCode k) ? k : KeyCode.None).ToArray();
+        // Names only: Enum.TryParse also takes numbers, which would make "1" Backspace.
+        keys = names.Select(n => Enum.TryParse(n, true, out KeyCode k) && k.ToString().Equals(n, StringComparison.OrdinalIgnoreCase) ? k : KeyCode.None).ToArray();
         if (!keys.Contains(KeyCode.None)) return true;
         Console.WriteLine("unknown key: " + string.Join(" ", names) + " (keys: " + string.Join(" ", Enum.GetNames(typeof(KeyCode)).Skip(1)) + ")");
         return false;

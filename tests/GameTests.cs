@@ -63,9 +63,13 @@ public class GameTests
         var remote = PlayerOf(Game.Operator, 2);
         Assert.Null(remote.GetComponentInChildren<Camera>());
         Assert.Equal("Bunny_Brown", remote.GetComponentInChildren<SkinnedMeshRenderer>().sharedMaterial.name);
-        var train = Game.Operator.Find<TrainController>();
-        Assert.Same(train.playerAnchors[0], remote.transform.parent);
-        Assert.Same(Game.Operator.Find<GameManager>().Players[1], train.playerScoreUI[0].playerData);
+        // Every device seats the phone's player in the first seat and shows its score on the first display.
+        foreach (var (world, player) in new[] { (Game.Operator, remote), (phone, mine) })
+        {
+            var train = world.Find<TrainController>();
+            Assert.Same(train.playerAnchors[0], player.transform.parent);
+            Assert.Same(world.Find<GameManager>().Players[1], train.playerScoreUI[0].playerData);
+        }
     }
 
     // A whole game: acts 3 to 5 come from the triggers the train passes on the track.
@@ -272,6 +276,9 @@ public class GameTests
         Game.Operator.Press(KeyCode.V);
         Game.Run(3);
         Assert.Equal(("Music_Village", 0.5f, 0f), (a.clip.name, Round(a.volume), Round(b.volume)));
+        Game.Operator.In(() => music.SetMusicMode(MusicManager.GameMusicMode.NONE));
+        Game.Run(3);
+        Assert.Equal((0f, 0f), (Round(a.volume), Round(b.volume)));
     }
 
     // Four Bunnies take skins 0, 1, 2 and wrap to 0; a cycled character takes the skin after the others'.

@@ -54,7 +54,7 @@ public class MutantTests
     {
         var phone = SeatedPhone();
         var muzzle = Player(phone).GetComponentInChildren<NetworkProjectileEmitterPoint>().transform;
-        phone.In(() => GvrControllerInput.Orientation = Quaternion.Euler(60, 0, 0));
+        Program.Run(new[] { "phone1", "aim", "60", "0" });
         Game.Run(0.2f);
         phone.In(() => GvrControllerInput.ClickButton = true);
         Game.Run(1f / 60);

@@ -284,16 +284,17 @@ public class SceneryTests
     public void TheCarTurnsWithTheRightArrowAndDrivesWithTheUpArrow()
     {
         Game.Start();
-        var car = Game.Operator.In(() => new GameObject("Car").AddComponent<CarUserControl>());
+        var car = Game.Operator.Find<CarUserControl>();
+        var start = car.transform.position;
         Game.Operator.Hold(KeyCode.RightArrow);
         Game.Run(0.5f);
         Assert.True(car.transform.eulerAngles.y > 10);
-        Assert.Equal(Vector3.zero, car.transform.position);
+        Assert.Equal(start, car.transform.position);
         Game.Operator.Release(KeyCode.RightArrow);
         Game.Operator.Hold(KeyCode.UpArrow);
         var heading = car.transform.forward;
         Game.Run(1);
-        Assert.True(Vector3.Dot(car.transform.position, heading) > 1);
+        Assert.True(Vector3.Dot(car.transform.position - start, heading) > 1);
     }
 
     [Fact]

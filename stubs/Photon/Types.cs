@@ -99,6 +99,7 @@ public class PhotonPlayer
 
     public int ID { get; internal set; }
     public bool IsLocal { get { return ReferenceEquals(this, PhotonNetwork.player); } }
+    public bool IsMasterClient { get { return ID == PhotonNetwork.Client.masterId; } }
     public ExitGames.Client.Photon.Hashtable CustomProperties { get { return properties; } }
 
     public void SetCustomProperties(ExitGames.Client.Photon.Hashtable propertiesToSet)

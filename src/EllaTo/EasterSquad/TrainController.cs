@@ -202,8 +202,8 @@ namespace EllaTo.EasterSquad {
 
 			int ui = 0;
 			for (int i = 0; i < sortedList.Count; i++) {
-				// In Host mode the host's own player gets no seat, and its UI slot is not used.
-				if (networkManager.networkMode == DorneTix.Networking.NetworkManager.NetworkMode.Host && sortedList[i].IsLocal) {
+				// The host (the room's master) gets no seat on any client, and its UI slot is not used.
+				if (sortedList[i].IsMasterClient) {
 					continue;
 				}
 
