@@ -106,7 +106,7 @@ public static partial class Scenes
         var train = Scene<TrainController>(root);
         train.travelSpeedMax = 4;
         train.audioWheels = Audio(Go("WheelsAudio", root), 4);
-        train.audioWheels.loop = true;
+        train.audioWheels.loop = train.audioWheels.playOnAwake = true;
         train.audioWhistle = Audio(Go("Whistle", root), 2);
         var track = new List<Vector3> { new Vector3(0, 0.5f, -20), new Vector3(0, 0.5f, 20), new Vector3(20, 0.5f, 20), new Vector3(20, 0.5f, -20) };
         leadCar = null;
@@ -294,6 +294,8 @@ public static partial class Scenes
         emitter.emitterAudio = Audio(Go("ThrowAudio", thrower), 1);
         Go("Hand", Go("GunAnchor", thrower, 0, 1.5f, 0.8f)).AddComponent<NetworkProjectileEmitterPoint>();
         thrower.GetComponent<NetworkCharacterControllerAIPathThrower>().projectileEmitter = emitter;
+        // The throw clip's animation event.
+        thrower.GetComponent<Animator>().events.Add(new KeyValuePair<string, string>("Throw", "ThrowBall"));
         var factory = Mutant("Mutant_Large_Factory", MutantCollision.MutantType.LargeCarrier, PathEnd.DeSpawn);
         factory.GetComponent<NetworkCharacterControllerAIPath>().snapToPathStart = false;
         foreach (var mutant in new[] { Mutant("Mutant_Mid", MutantCollision.MutantType.MediumCarrier, PathEnd.DeSpawn), large, thrower, factory })
@@ -534,7 +536,11 @@ public static partial class Scenes
         animator.audioStory = new List<AudioClip> { Clip(name + "_Story", 5) };
         if (ragdoll)
             foreach (var bone in new[] { "Head", "Belly", "LeftArm", "RightArm" })
-                Go(bone, bozo, 0, 1, 0).AddComponent<Rigidbody>();
+            {
+                var go = Go(bone, bozo, 0, 1, 0);
+                go.AddComponent<Rigidbody>();
+                go.AddComponent<SphereCollider>().radius = 0.2f;
+            }
         return animator;
     }
 

@@ -34,6 +34,7 @@ public static partial class Scenes
         var loader = splash.AddComponent<LoadSceneAfterTime>();
         loader.canvasToFadeInOut = splash.AddComponent<CanvasGroup>();
         loader.audioSources = new[] { Audio(Go("Jingle", splash), 6), Audio(Go("Birdsong", splash), 6) };
+        foreach (var source in loader.audioSources) source.playOnAwake = true;
         loader.sceneID = 1;
     }
 

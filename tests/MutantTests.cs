@@ -322,7 +322,7 @@ public class MutantTests
     [Fact]
     public void TheBossLaserTurnsDropsEggsAndShootsThemIntoFactoryMutantsWhileLandedEggsPop()
     {
-        Ready(Game.Start());
+        Ready(Game.Start(phones: 1));
         var laser = Game.Operator.Find<StoryManager>().laserController;
         laser.enabled = true;
         float turned = 0;
@@ -336,9 +336,12 @@ public class MutantTests
         var mutant = Active(Game.Operator, "Mutant_Large_Factory").Single().transform.position;
         Assert.InRange(Vector3.Distance(beam.GetPosition(1), mutant), 0, 2);
         Assert.True(Active(Game.Operator, "FactoryEgg").Length > 3);
-        var pops = Active(Game.Operator, "EggPop");
-        Assert.NotEmpty(pops);
-        Assert.All(pops, p => Assert.InRange(p.transform.position.x, 6, 20));
+        // An egg that lands on the factory floor pops there.
+        Assert.True(Game.RunUntil(() => Active(Game.Operator, "EggPop").Any(p => Mathf.Abs(p.transform.position.y - 0.3f) < 0.01f), 5));
+        Assert.All(Active(Game.Operator, "EggPop"), p => Assert.InRange(p.transform.position.x, 6, 20));
+        // An egg back from the pool starts unlanded on every device, so no pop shows where eggs spawn.
+        Game.Run(3);
+        Assert.All(World.All.SelectMany(w => Active(w, "EggPop")), p => Assert.InRange(p.transform.position.y, 0, 0.5f));
     }
 
     [Fact]
@@ -435,7 +438,7 @@ public class MutantTests
     }
 
     // A thrower on its path, the operator's player kept beside it until its first throw. The returned
-    // watch, called each frame, records throws and calls ThrowBall as the throw animation's event would.
+    // watch, called each frame, records throws (the "Throw" trigger, whose animation event throws).
     static (Transform thrower, List<(float time, Vector3 at)> throws, float spawned, System.Action watch) FirstThrow()
     {
         Ready(Game.Start());
@@ -450,7 +453,6 @@ public class MutantTests
             {
                 throws.Add((Time.time, thrower.transform.position));
                 animator.ResetTrigger("Throw");
-                Game.Operator.In(thrower.ThrowBall);
             }
             if (throws.Count == 0)
                 player.position = thrower.transform.position + thrower.transform.right * 1.5f;

@@ -88,12 +88,11 @@ public class SceneryTests
     {
         World.Reset();
         Scenes.Register();
-        Random.InitState(21); // a seed that shows a loading message in the loading scene's two frames
         var world = Program.Start("operator", NetworkManager.NetworkMode.Host, false);
         var splash = world.Find<LoadSceneAfterTime>();
         var jingle = splash.audioSources[0];
-        world.In(() => jingle.Play()); // as Unity's play on awake would
         Game.Run(0.5f);
+        Assert.True(jingle.isPlaying);
         Assert.Equal(0.5f, splash.canvasToFadeInOut.alpha, 1);
         Game.Run(4);
         Assert.Equal(0.5f, splash.canvasToFadeInOut.alpha, 1);
@@ -104,11 +103,14 @@ public class SceneryTests
         Assert.Equal(0, SceneIndex(world));
         Assert.True(Game.RunUntil(() => SceneIndex(world) == 1, 1));
         var loader = world.Find<LevelLoader>();
-        // Slow frames let the wheel turn before the game scene replaces the loading scene.
-        var output = Game.Output(() => { world.Step(0.4f); world.Step(0.4f); });
-        Assert.Equal(1, loader.scrollBar.size);
-        Assert.Equal(45, loader.loadingWheel.transform.eulerAngles.z, 3);
-        Assert.Contains("operator: text LoadingMessage: Oiling the wheels", output);
+        var wheel = loader.loadingWheel.transform;
+        // The load takes its time: the bar rises and the wheel turns while the messages change.
+        var output = Game.Output(() => Game.Run(1.5f));
+        Assert.InRange(loader.scrollBar.size, 0.4f, 0.6f);
+        Assert.NotEqual(0f, wheel.eulerAngles.z);
+        Assert.Equal(1, SceneIndex(world));
+        output += Game.Output(() => Game.RunUntil(() => SceneIndex(world) == 2, 1.6f));
+        Assert.Contains("operator: text LoadingMessage: ", output);
         Assert.Equal(2, SceneIndex(world));
     }
 
@@ -311,6 +313,42 @@ public class SceneryTests
         Assert.False(egg.activeSelf);
         var pop = Game.Operator.FindAll<PoolObjectDespawner>().Single(d => d.name == "EggPop");
         Assert.Equal(new Vector3(3, 2, 1), pop.transform.position);
+    }
+
+    // A body stops on a static collider on the side it came from, even one it passed the middle of in a step,
+    // and loses its speed into it; friction brings it to rest on the ground; a trigger does not stop it. An egg
+    // dropped so pops on the ground.
+    [Fact]
+    public void ABodyStopsOnAStaticColliderOnTheSideItCameFromAndComesToRestOnTheGround()
+    {
+        Game.Start();
+        Game.Run(6);
+        var egg = Game.Operator.In(() =>
+        {
+            var wall = new GameObject("Wall");
+            wall.transform.position = new Vector3(5, 1, 1);
+            wall.AddComponent<BoxCollider>().size = new Vector3(0.2f, 2, 2);
+            var mist = new GameObject("Mist");
+            mist.transform.position = new Vector3(4, 1, 1);
+            var trigger = mist.AddComponent<BoxCollider>();
+            trigger.isTrigger = true;
+            return SmartPool.Spawn("Egg_Blue");
+        });
+        var body = egg.GetComponent<Rigidbody>();
+        egg.transform.position = new Vector3(3, 1, 1);
+        body.velocity = new Vector3(35, 0, 0);
+        Game.Operator.Step(0.1f);
+        Assert.Equal(4.7f, egg.transform.position.x, 3);
+        Assert.Equal(0, body.velocity.x);
+        Assert.True(body.velocity.y < 0);
+        body.velocity = new Vector3(0, 0, -1);
+        Game.Run(1);
+        Assert.Equal(0.2f, egg.transform.position.y, 3);
+        Assert.Equal(Vector3.zero, body.velocity);
+        Assert.InRange(egg.transform.position.z, 0, 1);
+        Assert.True(Game.RunUntil(() => !egg.activeSelf, 2.5f));
+        var pop = Game.Operator.FindAll<PoolObjectDespawner>().Single(d => d.name == "EggPop");
+        Assert.Equal(0.2f, pop.transform.position.y, 3);
     }
 
     // With taunts made certain whenever Bozo may taunt, he first tells his story line whole, then taunts: each

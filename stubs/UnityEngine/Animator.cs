@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: Animator parameters, the current state and IK values. There is no
-// state graph: the state changes only through Play.
+// state graph: the state changes only through Play. An animation event is the host's part: the scene
+// names, for a trigger, the message that its clip's event sends to this GameObject when it is set.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -22,6 +23,8 @@ namespace UnityEngine
         public float speed = 1f;
         // Driver member: an animator on the big screen prints its triggers, as cameras and texts print.
         public bool printTriggers;
+        // Driver member: trigger name -> the message its clip's animation event sends.
+        public List<KeyValuePair<string, string>> events = new List<KeyValuePair<string, string>>();
         [SerializeField]
         int m_State;
         readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
@@ -55,6 +58,8 @@ namespace UnityEngine
         {
             parameters[id] = true;
             if (printTriggers) Debug.Log("animator " + name + ": " + names[id]);
+            foreach (var e in events)
+                if (StringToHash(e.Key) == id) SendMessage(e.Value);
         }
         public void ResetTrigger(string name) { parameters[StringToHash(name)] = false; }
         public bool GetBool(string name) { return Get<bool>(StringToHash(name)); }

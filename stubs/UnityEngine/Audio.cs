@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: audio timing only (no sound). A source plays from Play until its
-// clip's length over its pitch has passed, unless it loops.
+// clip's length over its pitch has passed, unless it loops; with playOnAwake it plays when its object wakes.
 namespace UnityEngine
 {
     public sealed class AudioClip : Object
@@ -18,8 +18,14 @@ namespace UnityEngine
         public float volume = 1f;
         public float pitch = 1f;
         public bool loop;
+        public bool playOnAwake;
         bool playing;
         double playedAt;
+
+        void Awake()
+        {
+            if (playOnAwake) Play();
+        }
 
         public void Play()
         {

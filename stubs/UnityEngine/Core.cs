@@ -150,11 +150,14 @@ namespace UnityEngine
     {
     }
 
+    // A scene load that takes LoadSeconds of simulated time: progress rises to 0.9, then the scene loads.
     public class AsyncOperation : YieldInstruction
     {
-        internal int frame, scene;
+        internal const float LoadSeconds = 3f;
+        internal int scene;
+        internal double started;
         public bool isDone { get; internal set; }
-        public float progress { get { return isDone ? 1f : 0.9f; } }
+        public float progress { get { return isDone ? 1f : Mathf.Min(0.9f, 0.9f * (float)(Time.now - started) / LoadSeconds); } }
     }
 
     [AttributeUsage(AttributeTargets.Field)]
@@ -241,7 +244,7 @@ namespace UnityEngine.SceneManagement
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex)
         {
             var w = World.Current;
-            w.pendingAsync = new AsyncOperation { frame = w.frameCount, scene = sceneBuildIndex };
+            w.pendingAsync = new AsyncOperation { started = Time.now, scene = sceneBuildIndex };
             return w.pendingAsync;
         }
     }

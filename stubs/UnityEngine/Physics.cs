@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: plain physics. Spheres and axis-aligned boxes, trigger and collision
 // messages when colliders begin to overlap, Rigidbody motion with gravity, CharacterController
-// standing on boxes, and Raycast. Bodies pass through each other: there is no collision response.
+// standing on boxes, and Raycast. Moving bodies pass through each other; the one response is that a
+// non-kinematic body stops on a static (no Rigidbody) non-trigger collider, with friction.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,7 +19,7 @@ namespace UnityEngine
 
         public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
 
-        internal Vector3 WorldCenter { get { return transform.TransformPoint(center); } }
+        internal virtual Vector3 WorldCenter { get { return transform.TransformPoint(center); } }
 
         internal Vector3 AbsScale
         {
@@ -63,6 +64,9 @@ namespace UnityEngine
 
         public bool isGrounded { get; private set; }
 
+        // Unity's capsule stays upright whatever the body's rotation.
+        internal override Vector3 WorldCenter { get { return transform.position + Vector3.Scale(center, transform.lossyScale); } }
+
         internal override Vector3 HalfExtents
         {
             get
@@ -72,7 +76,8 @@ namespace UnityEngine
             }
         }
 
-        // Moves by motion; a downward move stops on the top of a non-trigger box beneath.
+        // Moves by motion; a downward move stops on the top of a non-trigger box beneath, or lifts
+        // feet that are inside one (within the controller's height) onto its top.
         public void Move(Vector3 motion)
         {
             var half = HalfExtents;
@@ -91,7 +96,7 @@ namespace UnityEngine
                     var bh = box.HalfExtents;
                     float boxTop = bc.y + bh.y;
                     if (Mathf.Abs(c.x - bc.x) < bh.x + half.x && Mathf.Abs(c.z - bc.z) < bh.z + half.z
-                        && bottomBefore >= boxTop - 1e-3f && bottomAfter < boxTop && (top == null || boxTop > top))
+                        && bottomBefore >= boxTop - 2 * half.y && bottomAfter < boxTop && (top == null || boxTop > top))
                         top = boxTop;
                 }
                 if (top != null)
@@ -157,10 +162,12 @@ namespace UnityEngine
         internal static void Step(World world)
         {
             float dt = Time.fixedDeltaTime;
+            var from = new Dictionary<Rigidbody, Vector3>();
             foreach (var go in world.Active().ToArray())
                 foreach (var body in go.GetComponents<Rigidbody>())
                     if (!body.isKinematic && !body.destroyed)
                     {
+                        from[body] = body.transform.position;
                         if (body.useGravity) body.velocity += gravity * dt;
                         body.transform.position += body.velocity * dt;
                         float spin = body.angularVelocity.magnitude;
@@ -170,6 +177,7 @@ namespace UnityEngine
             var shapes = world.Colliders().Where(c => c.enabled).Select(c => new Shape(c)).ToArray();
             var now = new HashSet<(int, int)>();
             var begun = new List<(Collider, Collider)>();
+            var touching = new List<(Shape, Shape)>();
             for (int i = 0; i < shapes.Length; i++)
                 for (int j = i + 1; j < shapes.Length; j++)
                 {
@@ -178,10 +186,16 @@ namespace UnityEngine
                     if (a.body != null && a.body == b.body) continue;
                     var key = (Math.Min(a.id, b.id), Math.Max(a.id, b.id));
                     now.Add(key);
+                    touching.Add((a, b));
                     if (!world.overlaps.Contains(key)) begun.Add((a.collider, b.collider));
                 }
             world.overlaps.Clear();
             world.overlaps.UnionWith(now);
+            foreach (var (a, b) in touching)
+            {
+                Stop(a, b, from);
+                Stop(b, a, from);
+            }
             foreach (var (a, b) in begun)
             {
                 if (a.isTrigger || b.isTrigger)
@@ -195,6 +209,50 @@ namespace UnityEngine
                     Send(b, "OnCollisionEnter", new Collision(a));
                 }
             }
+        }
+
+        // A body moved this step that overlaps a static non-trigger collider is put back out on the side
+        // it came from (the axis it crossed last; the shallowest if it started inside), and its speed into
+        // that collider is lost; friction (Unity's default, 0.6) takes up to 0.6 of that from its speed along
+        // it. Shapes count as boxes here, a sphere as the cube around it.
+        const float Friction = 0.6f;
+
+        static void Stop(Shape moving, Shape other, Dictionary<Rigidbody, Vector3> from)
+        {
+            Vector3 was;
+            if (moving.body == null || !from.TryGetValue(moving.body, out was) || moving.collider.isTrigger
+                || other.body != null || other.collider.isTrigger || other.collider is CharacterController) return;
+            var body = moving.body;
+            var now = moving.collider.WorldCenter;
+            var before = now - (body.transform.position - was);
+            var reach = (moving.radius >= 0 ? Vector3.one * moving.radius : moving.half) + (other.radius >= 0 ? Vector3.one * other.radius : other.half);
+            int axis = -1;
+            float latest = float.NegativeInfinity, least = float.PositiveInfinity, side = 1;
+            for (int i = 0; i < 3; i++)
+            {
+                float depth = At(reach, i) - Mathf.Abs(At(now, i) - At(other.center, i));
+                if (depth <= 0) return;
+                float gap = Mathf.Abs(At(before, i) - At(other.center, i)) - At(reach, i);
+                float entry = gap >= 0 ? gap / Mathf.Max(Mathf.Abs(At(now, i) - At(before, i)), 1e-6f) : float.NegativeInfinity;
+                if (entry > latest || latest == float.NegativeInfinity && gap < 0 && depth < least)
+                {
+                    axis = i;
+                    latest = entry;
+                    least = depth;
+                    side = (gap >= 0 ? At(before, i) : At(now, i)) >= At(other.center, i) ? 1 : -1;
+                }
+            }
+            var normal = new Vector3(axis == 0 ? side : 0, axis == 1 ? side : 0, axis == 2 ? side : 0);
+            body.transform.position += normal * (At(reach, axis) - side * (At(now, axis) - At(other.center, axis)));
+            float into = Vector3.Dot(body.velocity, normal);
+            if (into >= 0) return;
+            var along = body.velocity - normal * into;
+            body.velocity = along * Mathf.Max(0, 1 - Friction * -into / Mathf.Max(along.magnitude, 1e-6f));
+        }
+
+        static float At(Vector3 v, int i)
+        {
+            return i == 0 ? v.x : i == 1 ? v.y : v.z;
         }
 
         static void Send(Collider to, string message, object arg)

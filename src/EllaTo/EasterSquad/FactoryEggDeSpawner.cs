@@ -57,6 +57,9 @@ namespace EllaTo.EasterSquad
         {
             base.Initialise(photonTimeInitialised);
             beenShot = false;
+            // A copy that the owner despawned before its own timer ran out comes back from the pool landed.
+            hasLanded = false;
+            timeElapsed = 0f;
         }
 
         public void GetShot()
