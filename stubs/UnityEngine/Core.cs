@@ -158,6 +158,7 @@ namespace UnityEngine
         internal double started;
         public bool isDone { get; internal set; }
         public float progress { get { return isDone ? 1f : Mathf.Min(0.9f, 0.9f * (float)(Time.now - started) / LoadSeconds); } }
+        internal bool loaded { get { return Time.now - started >= LoadSeconds - 1e-6; } }
     }
 
     [AttributeUsage(AttributeTargets.Field)]

@@ -186,7 +186,7 @@ namespace UnityEngine
             foreach (var o in toDestroy.ToArray())
                 if (!o.destroyed) DestroyNow(o);
             toDestroy.Clear();
-            if (pendingAsync != null && Time.now - pendingAsync.started >= AsyncOperation.LoadSeconds - 1e-6) pendingScene = pendingAsync.scene;
+            if (pendingAsync != null && pendingAsync.loaded) pendingScene = pendingAsync.scene;
             if (pendingScene >= 0)
             {
                 int index = pendingScene;
