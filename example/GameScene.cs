@@ -34,7 +34,8 @@ public static partial class Scenes
 
         gvrPointer = Prefab("GvrPointer");
         impact = Pooled(Effect("Impact", 1), 30);
-        eggPop = Pooled(Effect("EggPop", 1), 10);
+        // One pop for each egg that can pop: Egg_Blue, Egg_Gold and FactoryEgg (8 + 8 + 10).
+        eggPop = Pooled(Effect("EggPop", 1), 26);
         mutantDeath = Pooled(Effect("MutantDeath", 2), 10);
         Go("Fart", mutantDeath).AddComponent<AudioSource>().clip = Clip("Fart", 1);
         var network = Go("NetworkManager", null, -4, 0, 0);
@@ -298,8 +299,9 @@ public static partial class Scenes
         thrower.GetComponent<Animator>().events.Add(new KeyValuePair<string, string>("Throw", "ThrowBall"));
         var factory = Mutant("Mutant_Large_Factory", MutantCollision.MutantType.LargeCarrier, PathEnd.DeSpawn);
         factory.GetComponent<NetworkCharacterControllerAIPath>().snapToPathStart = false;
+        // Up to 14 factory mutants were out at once in whole games measured in Host and Server mode.
         foreach (var mutant in new[] { Mutant("Mutant_Mid", MutantCollision.MutantType.MediumCarrier, PathEnd.DeSpawn), large, thrower, factory })
-            Pooled(mutant, mutant == thrower ? 4 : 6);
+            Pooled(mutant, mutant == thrower ? 4 : mutant == factory ? 20 : 6);
     }
 
     enum PathEnd { ReturnToStart, DeSpawn }

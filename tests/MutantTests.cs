@@ -139,6 +139,26 @@ public class MutantTests
         Assert.Equal(returns, mutant.activeSelf && Vector3.Distance(mutant.transform.position, end) > 1.5f);
     }
 
+    // A factory mutant (it does not snap to its path's start) back from the pool after its path's end walks a path again.
+    [Fact]
+    public void AFactoryMutantBackFromThePoolAfterItsPathsEndWalksAgain()
+    {
+        Ready(Game.Start());
+        var pool = Game.Operator.In(() => SmartPool.GetPoolByName("Mutant_Large_Factory"));
+        var first = Spawn("Mutant_Large_Factory", new Vector3(6, 0, -9));
+        var output = Game.Output(() =>
+        {
+            Assert.True(Game.RunUntil(() => !first.activeSelf, 20));
+            var again = first;
+            for (int i = pool.InStock; i > 0; i--)
+                again = Spawn("Mutant_Large_Factory", new Vector3(6, 0, -9));
+            Assert.Same(first, again);
+            Game.Run(1);
+            Assert.InRange(Vector3.Distance(first.transform.position, new Vector3(6, 0, -9)), 0.5f, 3);
+        });
+        Assert.DoesNotContain("exception:", output);
+    }
+
     [Fact]
     public void AMiniMutantWalksStraightOnInTheHeadingItWasGiven()
     {

@@ -75,6 +75,7 @@ namespace DorneTix.Networking
 			else
 			{
 				path = pathManager.GetNearestPath(transform.position);
+				pathPointIndex = 0;
 			}
 
 			if(path.pathPoints.Count == 1)
