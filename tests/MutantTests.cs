@@ -145,16 +145,17 @@ public class MutantTests
     {
         Ready(Game.Start());
         var pool = Game.Operator.In(() => SmartPool.GetPoolByName("Mutant_Large_Factory"));
-        var first = Spawn("Mutant_Large_Factory", new Vector3(6, 0, -9));
+        var at = new Vector3(6, 0, -9);
+        var first = Spawn("Mutant_Large_Factory", at);
         var output = Game.Output(() =>
         {
             Assert.True(Game.RunUntil(() => !first.activeSelf, 20));
             var again = first;
             for (int i = pool.InStock; i > 0; i--)
-                again = Spawn("Mutant_Large_Factory", new Vector3(6, 0, -9));
+                again = Spawn("Mutant_Large_Factory", at);
             Assert.Same(first, again);
             Game.Run(1);
-            Assert.InRange(Vector3.Distance(first.transform.position, new Vector3(6, 0, -9)), 0.5f, 3);
+            Assert.InRange(Vector3.Distance(first.transform.position, at), 0.5f, 3);
         });
         Assert.DoesNotContain("exception:", output);
     }

@@ -57,7 +57,7 @@ namespace EllaTo.EasterSquad
         {
             base.Initialise(photonTimeInitialised);
             beenShot = false;
-            // A copy that the owner despawned before its own timer ran out comes back from the pool landed.
+            // So that a copy the owner despawned before its own timer ran out does not come back from the pool landed.
             hasLanded = false;
             timeElapsed = 0f;
         }
