@@ -17,7 +17,7 @@ public class Bunny : MonoBehaviour
     {
         anim = GetComponent<Animator>();
         audioSource = GetComponent<AudioSource>();
-        desiredY = transform.rotation.y;
+        desiredY = transform.eulerAngles.y;
     }
 
     void Update()

@@ -62,5 +62,11 @@ public class IKHandController : MonoBehaviour {
 			// points.
 			animator.SetLookAtPosition(handHoldRight.transform.position + handHoldRight.transform.forward * 50);			
 		}
+
+		if(headLookState == HeadLookState.HandHoldLeft)
+		{
+			animator.SetLookAtWeight(lookAtWeight);
+			animator.SetLookAtPosition(handHoldLeft.transform.position + handHoldLeft.transform.forward * 50);
+		}
 	}
 }

@@ -13,10 +13,10 @@ public class GameTests
     [Fact]
     public void PlayersPickTheirCharacterAndSkinWaveAndLeaveTheSelection()
     {
-        Game.Start(phones: 1);
+        Game.Start(phones: 2);
         var phone = Game.Phone(1);
-        Assert.True(Game.RunUntil(() => Registered(phone, 2), 10));
-        Assert.Equal(new[] { "Bunny_White", "Bunny_Brown", "", "", "" }, Previews(phone));
+        Assert.True(Game.RunUntil(() => Registered(phone, 3), 10));
+        Assert.Equal(new[] { "Bunny_White", "Bunny_Brown", "Bunny_Black", "", "" }, Previews(phone));
         Game.Operator.Press(KeyCode.Alpha2);
         Game.Run(0.1f);
         Game.Operator.Press(KeyCode.LeftShift, KeyCode.Alpha2);
@@ -26,7 +26,7 @@ public class GameTests
         Game.Run(0.1f);
         Send(phone, "SelectionCanvas", "OnClickChangeSkin");
         Game.Run(0.1f);
-        Assert.Equal(new[] { "Bunny_White", "Lamb_Brown", "", "", "" }, Previews(Game.Operator));
+        Assert.Equal(new[] { "Bunny_White", "Lamb_Brown", "Bunny_Black", "", "" }, Previews(Game.Operator));
         phone.Press(KeyCode.Mouse0);
         Game.Run(0.1f);
         var items = Game.Operator.Find<CharacterSelectionController>().characterSelectionItems;
@@ -34,8 +34,11 @@ public class GameTests
         Assert.False(items[0].characterAnimators[3].characterAnimator.GetComponent<Animator>().GetBool("Wave"));
         phone.In(() => PhotonNetwork.Disconnect());
         Game.Run(0.5f);
-        Assert.Single(Game.Operator.Find<GameManager>().Players);
-        Assert.Equal(new[] { "Bunny_White", "", "", "", "" }, Previews(Game.Operator));
+        // The later player moves down into the leaver's slot, where its own choices then show.
+        Assert.Equal(new[] { "Bunny_White", "Bunny_Black", "", "", "" }, Previews(Game.Operator));
+        Send(Game.Phone(2), "SelectionCanvas", "OnClickChangePlayer");
+        Game.Run(0.1f);
+        Assert.Equal(new[] { "Bunny_White", "Chick_White", "", "", "" }, Previews(Game.Operator));
     }
 
     [Theory]
@@ -70,6 +73,10 @@ public class GameTests
             Assert.Same(train.playerAnchors[0], player.transform.parent);
             Assert.Same(world.Find<GameManager>().Players[1], train.playerScoreUI[0].playerData);
         }
+        // The room closes however the game starts, and the other player's timer does not start it again.
+        Assert.False(Game.Operator.In(() => PhotonNetwork.room.IsOpen || PhotonNetwork.room.IsVisible));
+        Game.Run(10);
+        Assert.Same(head, mine.GetComponentInChildren<Camera>());
     }
 
     // A whole game: acts 3 to 5 come from the triggers the train passes on the track.

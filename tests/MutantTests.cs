@@ -368,16 +368,21 @@ public class MutantTests
     [Fact]
     public void AMalfunctioningLaserFiresWildlyThenTakesItsFinalShotAndCrashesDown()
     {
-        Ready(Game.Start());
+        Ready(Game.Start(phones: 1));
         var laser = Game.Operator.Find<StoryManager>().laserController;
-        laser.enabled = true;
+        var starts = Game.Operator.In(() => laser.gameObject.AddComponent<BeamStarts>());
+        Game.Phone(1).Find<StoryManager>().laserController.enabled = true;
         Game.Run(0.5f);
         Game.Operator.In(laser.StartMalfunction);
-        Game.Run(1);
+        Game.Run(0.5f);
+        // Only the master starts the malfunction's beams: the phone's laser sends none while the operator's is off.
+        Assert.Equal(0, starts.count);
+        laser.enabled = true;
+        Game.Run(0.5f);
         Assert.True(laser.malfunction && laser.sparks.activeSelf && laser.explosion.activeSelf);
         Assert.Single(Game.Operator.Objects, o => o.name == "BeamLine(Clone)");
         Assert.NotEqual(0, laser.transform.localEulerAngles.x, 1);
-        Game.Run(4.1f);
+        Game.Run(4.6f);
         Assert.False(laser.malfunction || laser.explosion.activeSelf);
         Game.Operator.In(laser.AimBozo);
         Game.Run(1);
@@ -458,11 +463,12 @@ public class MutantTests
         return game;
     }
 
-    // A thrower on its path, the operator's player kept beside it until its first throw. The returned
-    // watch, called each frame, records throws (the "Throw" trigger, whose animation event throws).
+    // A thrower on its path, the operator's player kept beside it until its first throw, a phone's
+    // player far off. The returned watch, called each frame, records throws (the "Throw" trigger,
+    // whose animation event throws).
     static (Transform thrower, List<(float time, Vector3 at)> throws, float spawned, System.Action watch) FirstThrow()
     {
-        Ready(Game.Start());
+        Ready(Game.Start(phones: 1));
         var player = Player(Game.Operator).transform;
         var thrower = Spawn("Mutant_Large_Thrower").GetComponent<NetworkCharacterControllerAIPathThrower>();
         var animator = thrower.GetComponent<Animator>();
@@ -481,6 +487,18 @@ public class MutantTests
         Assert.True(Game.RunUntil(() => { watch(); return throws.Count == 1; }, 20));
         Game.Run(0.1f);
         return (thrower.transform, throws, spawned, watch);
+    }
+
+    // Counts the start-beam messages that reach the laser.
+    class BeamStarts : MonoBehaviour
+    {
+        public int count;
+
+        [PunRPC]
+        void RpcStartBeam()
+        {
+            count++;
+        }
     }
 
     static GameManager Ready(World world)

@@ -477,5 +477,10 @@ namespace UnityEngine
         {
             gameObject.world.coroutines.RemoveAll(c => c.root == routine);
         }
+
+        public void StopAllCoroutines()
+        {
+            gameObject.world.coroutines.RemoveAll(c => c.owner == this);
+        }
     }
 }

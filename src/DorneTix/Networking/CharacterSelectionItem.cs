@@ -36,6 +36,8 @@ namespace DorneTix.Networking
 				}
 			}
 
+			// A new selection's effect is not cut short by the timer of an earlier one.
+			StopAllCoroutines();
 			StartCoroutine(DoParticleEffect());
 		}
 

@@ -54,14 +54,14 @@ namespace DorneTix.Networking
             if (throwingChocolate)
             {
                 resetCoolDown += Time.deltaTime;
-                // The out-of-range check runs at most once per second. It runs only while layer 0
-                // is in Locomotion, so it never cancels mid-throw.
+                // The target's out-of-range check runs at most once per second. It runs only while
+                // layer 0 is in Locomotion, so it never cancels mid-throw.
                 if (resetCoolDown >= 1f)
                 {
                     resetCoolDown = 0f;
                     if (animator.GetCurrentAnimatorStateInfo(0).IsName("Locomotion"))
                         foreach (GameManager.PlayerData playerData in gameManager.Players)
-                            if (Vector3.Distance(transform.position, playerData.networkPlayerController.transform.position) >= throwChocolateDistance)
+                            if (playerData.networkPlayerController.transform == closestPlayer && Vector3.Distance(transform.position, playerData.networkPlayerController.transform.position) >= throwChocolateDistance)
                                 ResetThrower();
                 }
 

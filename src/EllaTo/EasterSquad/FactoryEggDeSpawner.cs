@@ -49,7 +49,10 @@ namespace EllaTo.EasterSquad
 
                 timeElapsed = 0f;
                 hasLanded = false;
-                PhotonNetwork.Destroy(gameObject);
+                if(photonView.isMine)
+                {
+                    PhotonNetwork.Destroy(gameObject);
+                }
             }
         }
 

@@ -272,8 +272,11 @@ namespace EllaTo.EasterSquad
         IEnumerator AutoStartCoroutine()
         {
             yield return new WaitForSeconds(10.0f);
-            photonView.RPC("RpcInitialisePlayers", PhotonTargets.AllBufferedViaServer);
-            musicManager.SetMusicMode(MusicManager.GameMusicMode.Act1_Village);
+            // Each registration starts a timer; StartGame closes the room, so only the first start counts.
+            if (PhotonNetwork.room.IsOpen)
+            {
+                StartGame();
+            }
         }
 
         [PunRPC]
@@ -283,8 +286,14 @@ namespace EllaTo.EasterSquad
             {
                 if (playerData[i].photonOwnerID == photonOwnerID)
                 {
-                    characterSelection.SetCharacterState(i, string.Empty, playerSettings[0].skinVariants[playerData[i].skinIndex], photonOwnerID);
+                    characterSelection.SetCharacterState(playerData.Count - 1, string.Empty, playerSettings[0].skinVariants[playerData[i].skinIndex], photonOwnerID);
                     playerData.RemoveAt(i);
+                    // The later players move down a slot, so that slots keep matching player indices.
+                    for (int j = i; j < playerData.Count; j++)
+                    {
+                        characterSelection.SetCharacterState(j, playerSettings[playerData[j].playerCharacterID].characterName,
+                            playerSettings[playerData[j].playerCharacterID].skinVariants[playerData[j].skinIndex], playerData[j].photonOwnerID);
+                    }
                     break;
                 }
             }

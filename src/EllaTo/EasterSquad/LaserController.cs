@@ -95,7 +95,7 @@ namespace EllaTo.EasterSquad
 				}
 			}
 
-			if(firingBeam == false && malfunction == true)
+			if(firingBeam == false && malfunction == true && PhotonNetwork.isMasterClient)
 			{
 				fireCoolDown = 1f;
 				photonView.RPC("RpcStartBeam", PhotonTargets.AllViaServer);	

@@ -40,10 +40,11 @@ namespace EllaTo.Utilities
         private IEnumerator LoadAsynchronously(int sceneIndex)
         {
             AsyncOperation operation = SceneManager.LoadSceneAsync(sceneIndex);
+            IEnumerator wheelRotation = LoadingWheelRotation();
 
             if (loadingWheel != null)
             {
-                StartCoroutine(LoadingWheelRotation());
+                StartCoroutine(wheelRotation);
             }
 
             while (!operation.isDone)
@@ -68,7 +69,7 @@ namespace EllaTo.Utilities
 
             if (loadingWheel != null)
             {
-                StopCoroutine(LoadingWheelRotation());
+                StopCoroutine(wheelRotation);
             }
         }
 
