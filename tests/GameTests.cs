@@ -34,6 +34,7 @@ public class GameTests
         Assert.False(items[0].characterAnimators[3].characterAnimator.GetComponent<Animator>().GetBool("Wave"));
         phone.In(() => PhotonNetwork.Disconnect());
         Game.Run(0.5f);
+        Assert.Equal(2, Game.Operator.Find<GameManager>().Players.Count);
         // The later player moves down into the leaver's slot, where its own choices then show.
         Assert.Equal(new[] { "Bunny_White", "Bunny_Black", "", "", "" }, Previews(Game.Operator));
         Send(Game.Phone(2), "SelectionCanvas", "OnClickChangePlayer");
