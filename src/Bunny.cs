@@ -42,7 +42,7 @@ public class Bunny : MonoBehaviour
                     audioSource.Play();
                 }
 
-                GameObject bang = Instantiate(bangPrefab, transform.position, Quaternion.identity);
+                Instantiate(bangPrefab, transform.position, Quaternion.identity);
                 Destroy(gameObject);
             }
         }

@@ -34,21 +34,21 @@ namespace DorneTix.Networking
 						{
 							if ( poolMutantCarrier.InStock > 0 )
 							{
-								GameObject mutantCarrier = Spawn( "Mutant_Mid", Vector3.zero, Quaternion.identity );
+								Spawn( "Mutant_Mid", Vector3.zero, Quaternion.identity );
 							}
 						}
 						else if ( Random.Range( 0f, 1f ) > 0.25f )
 						{
 							if ( poolMutantLarge.InStock > 0 )
 							{
-								GameObject mutantLarge = Spawn( "Mutant_Large", Vector3.zero, Quaternion.identity );
+								Spawn( "Mutant_Large", Vector3.zero, Quaternion.identity );
 							}
 						}
 						else
 						{
 							if ( poolMutantLargeThrower.InStock > 0 )
 							{
-								GameObject mutantLargeThrower = Spawn( "Mutant_Large_Thrower", Vector3.zero, Quaternion.identity );
+								Spawn( "Mutant_Large_Thrower", Vector3.zero, Quaternion.identity );
 							}
 						}
 					}

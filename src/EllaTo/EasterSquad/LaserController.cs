@@ -216,7 +216,7 @@ namespace EllaTo.EasterSquad
 					var eggName = eggPrefabNames[UnityEngine.Random.Range(0, eggPrefabNames.Count)];
 					if(SmartPool.GetPoolByName(eggName).InStock > 0)
 					{
-						GameObject go = PhotonNetwork.Instantiate(eggName, spawnPosition, Quaternion.identity, 0);
+						PhotonNetwork.Instantiate(eggName, spawnPosition, Quaternion.identity, 0);
 					}
 				}
 			}

@@ -158,7 +158,7 @@ namespace EllaTo.EasterSquad
                     var numberMiniMutants = UnityEngine.Random.Range(miniMutantMin, miniMutantMax + 1);
                     for (int i = 0; i < numberMiniMutants; ++i)
                     {
-                        var mini = networkSpawner.Spawn(miniMutantPrefab.name, transform.position, transform.rotation);
+                        networkSpawner.Spawn(miniMutantPrefab.name, transform.position, transform.rotation);
                     }
                 }
 
