@@ -18,9 +18,7 @@ public class DayDreamRotation : MonoBehaviour {
 	void Update () {
 
 
-		Quaternion rot = Quaternion.identity;
-
-		rot = GvrControllerInput.Orientation;
+		Quaternion rot = GvrControllerInput.Orientation;
 
 		Vector3 euler = rot.eulerAngles;
 			

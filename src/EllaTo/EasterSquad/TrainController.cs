@@ -103,31 +103,27 @@ namespace EllaTo.EasterSquad {
 		public void StartTrain () {
 			// Ignored while already travelling, so repeated starts send no extra buffered RPC.
 			if ( PhotonNetwork.isMasterClient && trainState != TrainState.Travelling ) {
-				var photonViewer = PhotonView.Get(this);
-				photonViewer.RPC("RpcStartTrain", PhotonTargets.AllBufferedViaServer);
+				PhotonView.Get(this).RPC("RpcStartTrain", PhotonTargets.AllBufferedViaServer);
 			}
 		}
 
 		public void StopTrain () {
 			if (PhotonNetwork.isMasterClient && trainState == TrainState.Travelling) {
-				var photonViewer = PhotonView.Get(this);
-				photonViewer.RPC("RpcStopTrain", PhotonTargets.AllBufferedViaServer);
+				PhotonView.Get(this).RPC("RpcStopTrain", PhotonTargets.AllBufferedViaServer);
 			}
 		}
 
 		public void ResetTrain () {
 			if (PhotonNetwork.isMasterClient) {
-				var photonViewer = PhotonView.Get(this);
-				photonViewer.RPC("RpcResetTrain", PhotonTargets.AllBufferedViaServer);
+				PhotonView.Get(this).RPC("RpcResetTrain", PhotonTargets.AllBufferedViaServer);
 			}
 		}
 
 		public void SyncTrain (bool useStartPosition = false) {
 			if (PhotonNetwork.isMasterClient) {
-				var photonViewer = PhotonView.Get(this);
 				// Only the lead car's position is sent. Every client derives the other cars from
 				// it.
-				photonViewer.RPC("RpcSyncTrain", PhotonTargets.AllBufferedViaServer, useStartPosition ? trainStartPosition : cars[0].AbsolutePosition);
+				PhotonView.Get(this).RPC("RpcSyncTrain", PhotonTargets.AllBufferedViaServer, useStartPosition ? trainStartPosition : cars[0].AbsolutePosition);
 			}
 		}
 
