@@ -31,9 +31,7 @@ namespace EllaTo.EasterSquad
 
 
 		[Serializable]
-		public
-
-		class MusicState
+		public class MusicState
 		{
 			public GameMusicMode musicMode;
 			public AudioClip musicClip;
@@ -42,9 +40,7 @@ namespace EllaTo.EasterSquad
 		}
 
 		[Serializable]
-		public
-
-		class MusicChannel
+		public class MusicChannel
 		{
 			public AudioSource audioSource;
 			public bool isActiveChannel;

@@ -16,9 +16,8 @@ namespace EllaTo.EasterSquad
 			Act4_FactoryTunnels,
 			Act5_ShowDown,
 			Act6_BozoDefeated,
-			NONE }
-
-		;
+			NONE
+		}
 
 		public GameAct currentGameAct = GameAct.NONE;
 
